@@ -204,14 +204,14 @@ public class PicSplitter : MonoBehaviour {
 			// In Lite, only the first two thumbs of each kind are free; all later ones get the pro
 			// badge.
 			bool addProBadge = _isLite ? (i > freePackThumbSize) : false;
-			GameObject effectLayerThumb = CreateEffectLayerThumb(EffectLayer.MASK, "frame" + i, addProBadge, _maskImage);
+			GameObject effectLayerThumb = CreateEffectLayerThumb(EffectLayer.LAYER_TYPE_MASK, "frame" + i, addProBadge, _maskImage);
 			_maskImageThumbs.Add(effectLayerThumb);
 		}
 		// Setup overlay thumbs
 		for (int i = 1; i < overlayThumbCount + 1; i++)
 		{
 			bool addProBadge = _isLite ? (i > freePackThumbSize) : false;
-			GameObject effectLayerThumb = CreateEffectLayerThumb(EffectLayer.OVERLAY, "overlay" + i, addProBadge, _overlayImage);
+			GameObject effectLayerThumb = CreateEffectLayerThumb(EffectLayer.LAYER_TYPE_OVERLAY, "overlay" + i, addProBadge, _overlayImage);
 			_overlayImageThumbs.Add(effectLayerThumb);
 			effectLayerThumb.SetActive(false);
 		}
@@ -300,15 +300,15 @@ public class PicSplitter : MonoBehaviour {
 
 		switch (_activeEffectTab)
 		{
-		case EffectLayer.MASK:
+		case EffectLayer.LAYER_TYPE_MASK:
 			thumbsToShow = _maskImageThumbs;
 			_activeEffectLayer = _maskLayer;
 			break;
-		case EffectLayer.HUE:
+		case EffectLayer.LAYER_TYPE_HUE:
 			thumbsToShow = _hueImageThumbs;
 			_activeEffectLayer = _hueLayer;
 			break;
-		case EffectLayer.OVERLAY:
+		case EffectLayer.LAYER_TYPE_OVERLAY:
 			thumbsToShow = _overlayImageThumbs;
 			_activeEffectLayer = _overlayLayer;
 			break;
@@ -368,7 +368,7 @@ public class PicSplitter : MonoBehaviour {
 			bool alreadyInitialized = false;
 			switch (effectLayer.GetLayerType())
 			{
-			case EffectLayer.MASK:
+			case EffectLayer.LAYER_TYPE_MASK:
 				// A layer seen before already has its texture, so it is only shown again. A new
 				// layer loads its preview from the app package.
 				if (_maskLayer == effectLayer)
@@ -377,14 +377,14 @@ public class PicSplitter : MonoBehaviour {
 				}
 				_maskLayer = effectLayer;
 				break;
-			case EffectLayer.HUE:
+			case EffectLayer.LAYER_TYPE_HUE:
 				if (_hueLayer == effectLayer)
 				{
 					alreadyInitialized = true;
 				}
 				_hueLayer = effectLayer;
 				break;
-			case EffectLayer.OVERLAY:
+			case EffectLayer.LAYER_TYPE_OVERLAY:
 				if (_overlayLayer == effectLayer)
 				{
 					alreadyInitialized = true;
@@ -429,6 +429,7 @@ public class PicSplitter : MonoBehaviour {
 		if (_isLite)
 		{
 			HZVideoAd.Fetch();
+			GetBannerAd();
 		}
 		SetupGridPanel();
 		SizeTiles();

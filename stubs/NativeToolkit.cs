@@ -61,7 +61,7 @@ public static class NativeToolkit
 		if (picture == null)
 			return;
 		float k = (float)_size / picture.width;
-		float scale = _size * relativeScale / picture.width;
+		float scale = k * relativeScale;
 		Draw (picture, -x * k, y * k, scale, scale, (src, dst) => Array.Copy (picture.data, src, _work, dst, 4));
 	}
 

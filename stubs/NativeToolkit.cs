@@ -92,7 +92,7 @@ public static class NativeToolkit
 			for (int i = 0; i < 4; i++)
 				c[i] = _work[p + i] / 255f;
 			for (int i = 0; i < 4; i++)
-				_work[p + i] = Byte (background[i]);
+				_work[p + i] = Color32.Byte (background[i]);
 			Over (c, p);
 		}
 	}
@@ -133,13 +133,8 @@ public static class NativeToolkit
 		float under = _work[p + 3] / 255f * (1 - c[3]);
 		float alpha = c[3] + under;
 		for (int i = 0; i < 3; i++)
-			_work[p + i] = Byte (alpha == 0 ? 0 : (c[i] * c[3] + _work[p + i] / 255f * under) / alpha);
-		_work[p + 3] = Byte (alpha);
-	}
-
-	static byte Byte (float f)
-	{
-		return (byte)Math.Round (Math.Clamp (f, 0f, 1f) * 255f);
+			_work[p + i] = Color32.Byte (alpha == 0 ? 0 : (c[i] * c[3] + _work[p + i] / 255f * under) / alpha);
+		_work[p + 3] = Color32.Byte (alpha);
 	}
 
 	// Numbered so that no file is overwritten.

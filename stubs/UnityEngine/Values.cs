@@ -126,7 +126,7 @@ namespace UnityEngine
 			return new Color32 (Byte (c.r), Byte (c.g), Byte (c.b), Byte (c.a));
 		}
 
-		static byte Byte (float f)
+		internal static byte Byte (float f)
 		{
 			return (byte)Math.Round (Math.Clamp (f, 0f, 1f) * 255f);
 		}

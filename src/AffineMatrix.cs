@@ -203,8 +203,7 @@ public class AffineMatrix : MonoBehaviour
 	public Rect TransformBBox (Rect bbox)
     {
 
-		// Approximating bbox for the transformed shape
-		// This is slow but sufficiently accurate
+		// Bounding box of the four transformed corners, exact for any affine matrix
 
 		Vector2 leftTop = TransformPoint (bbox.x, bbox.y);
 		Vector2 rightTop = TransformPoint (bbox.x + bbox.width, bbox.y);
@@ -213,11 +212,13 @@ public class AffineMatrix : MonoBehaviour
 
 		// Axis-alligned bounding box is the result of the transformation
 
-		float w = Mathf.Abs (rightTop.x - leftTop.x);
-		float h = Mathf.Abs (rightBottom.y - leftTop.y);
+		float x = Mathf.Min (leftTop.x, rightTop.x, leftBottom.x, rightBottom.x);
+		float y = Mathf.Min (leftTop.y, rightTop.y, leftBottom.y, rightBottom.y);
+		float w = Mathf.Max (leftTop.x, rightTop.x, leftBottom.x, rightBottom.x) - x;
+		float h = Mathf.Max (leftTop.y, rightTop.y, leftBottom.y, rightBottom.y) - y;
 
 		// Example: scaling by (2, 3) maps the rect (0, 0, 1, 1) to (0, 0, 2, 3).
-		return new Rect (leftTop.x, leftTop.y, w, h);
+		return new Rect (x, y, w, h);
 	}
 
 }

@@ -115,7 +115,8 @@ public class EffectLayer : MonoBehaviour
                 break;
         }
 
-        if (folder != null)
+        // A layer made with new has no game object, and so no thumbnail to set.
+        if (folder != null && gameObject != null)
         {
             Sprite s = Resources.Load<Sprite>("thumbs/" + folder + "/" + label);
             // Resources.Load returns null for a missing thumbnail, which clears the sprite.
@@ -227,7 +228,7 @@ public class EffectLayer : MonoBehaviour
         foreach (EffectLayer l in layer)
         {
             // Only untoggle those effects that belong in the same y column
-            if (l.GetType () == GetType ())
+            if (l._layerType == _layerType)
                 l.SetSelected (false);
         }
 

@@ -1018,7 +1018,12 @@ public class PicSplitter : MonoBehaviour {
 		{
 			GameObject.Find("GetProTitle").GetComponent<Text>().text = "Thank You";
 			GameObject.Find("GetProText").GetComponent<Text>().text = "Thanks for purchasing Pic Splitter PRO.  We appreciate your support.  Let us know if you'd like to see any other features in future releases!";
-			GameObject.Find("GetProButton").SetActive(false);
+			// Find sees only active objects, and the first visit hides the button.
+			GameObject getProButton = GameObject.Find("GetProButton");
+			if (getProButton)
+			{
+				getProButton.SetActive(false);
+			}
 		}
 	}
 

@@ -25,6 +25,9 @@ public class AffineMatrixTests
 		Near (Mathf.PI / 2, m.getRotation ());
 		Rect box = new AffineMatrix ().Translate (1, 1).Scale (2, 3).TransformBBox (new Rect (0, 0, 1, 1));
 		Assert.Equal (new Rect (1, 1, 2, 3), box);
+		box = new AffineMatrix ().Rotate (Mathf.PI / 2).TransformBBox (new Rect (0, 0, 1, 2));
+		Near (new Vector2 (-2, 0), new Vector2 (box.x, box.y));
+		Near (new Vector2 (2, 1), new Vector2 (box.width, box.height));
 	}
 
 	[Fact]

@@ -188,6 +188,8 @@ public class JobTests : SceneTest
 		Run ("click OverlayTab", "click EffectLayerThumbs 1");
 		Assert.True (Get ("OverlayImage").activeSelf);
 		Assert.NotNull (Get<RawImage> ("OverlayImage").texture);
+		EffectLayer made = new EffectLayer (EffectLayer.LAYER_TYPE_MASK, "frame3", mask, false);
+		Assert.Equal ("masks/frame3-inverted.png", made.GetNativePath ());
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not Unity's code): its value types and Mathf, with Unity's meaning.
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -155,6 +156,8 @@ namespace UnityEngine
 		public static float Sqrt (float f) { return (float)Math.Sqrt (f); }
 		public static float Acos (float f) { return (float)Math.Acos (f); }
 		public static float Asin (float f) { return (float)Math.Asin (f); }
+		public static float Min (params float[] values) { return values.Min (); }
+		public static float Max (params float[] values) { return values.Max (); }
 		public static float Abs (float f) { return Math.Abs (f); }
 		public static int Abs (int i) { return Math.Abs (i); }
 		public static int FloorToInt (float f) { return (int)Math.Floor (f); }

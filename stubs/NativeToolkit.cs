@@ -72,10 +72,9 @@ public static class NativeToolkit
 		Texture2D overlay = Texture2D.Load (Path.Combine (Application.streamingAssetsPath, path));
 		if (overlay == null)
 			return;
-		float[] tint = { r, g, b, a };
+		float[] tint = { r, g, b, a }, c = new float[4];
 		Draw (overlay, 0, 0, (float)_size / overlay.width, (float)_size / overlay.height, (src, dst) =>
 		{
-			float[] c = new float[4];
 			for (int i = 0; i < 4; i++)
 				c[i] = overlay.data[src + i] / 255f * tint[i];
 			Over (c, dst);
@@ -85,10 +84,9 @@ public static class NativeToolkit
 	// The working image laid over the colour.
 	public static void ApplyBackground (float r, float g, float b, float a)
 	{
-		float[] background = { r, g, b, a };
+		float[] background = { r, g, b, a }, c = new float[4];
 		for (int p = 0; p < _work.Length; p += 4)
 		{
-			float[] c = new float[4];
 			for (int i = 0; i < 4; i++)
 				c[i] = _work[p + i] / 255f;
 			for (int i = 0; i < 4; i++)

@@ -16,8 +16,7 @@ public class AnimatedObject : MonoBehaviour
         // per second at 60 fps.
         if (demo.RotationEnalbed)
         {
-            Vector3 euler = new Vector3 (0, 0, 0);
-            euler = this.gameObject.transform.rotation.eulerAngles;
+            Vector3 euler = this.gameObject.transform.rotation.eulerAngles;
 
             euler.y += 2;
 

@@ -48,7 +48,7 @@ public class PicSplitter : MonoBehaviour {
 
 	//Zooming properties
 	private float _maxRelativeScale = 3f;
-	private float _minRelativeScale = 0.33333334f;
+	private float _minRelativeScale = 1f / 3f;
 	private float _initialScale;
 	private float _aspectRatio;
 	private float _picturesSaved;
@@ -339,10 +339,9 @@ public class PicSplitter : MonoBehaviour {
 	{
 		if (_activeEffectLayer != null)
 		{
-			Color currentColourWithNewRGB = Color.white;
 			//We receive a colour with just RGB set.  Use a existing alpha vales and combine.
 			Color startColour = _activeEffectLayer.GetTargetImage().GetComponent<RawImage>().color;
-			currentColourWithNewRGB = new Color(c.r, c.g, c.b, startColour.a);
+			Color currentColourWithNewRGB = new Color(c.r, c.g, c.b, startColour.a);
 			_activeEffectLayer.SetColour(currentColourWithNewRGB);
 		}
 	}
@@ -466,8 +465,7 @@ public class PicSplitter : MonoBehaviour {
 		if (al == null) {
 			al = new HZBannerAd.AdDisplayListener(OnBannerADResult);
 		}
-		HZBannerAd.AdDisplayListener boundAL = al;
-		HZBannerAd.SetDisplayListener (boundAL);
+		HZBannerAd.SetDisplayListener (al);
 		HZBannerAd.ShowWithOptions (
 			new HZBannerShowOptions {
 				Position = HZBannerShowOptions.POSITION_BOTTOM
@@ -582,7 +580,7 @@ public class PicSplitter : MonoBehaviour {
 			if (IsTouchInGridPanel(panRecognizer.touchLocation()))
 			{
 				//Translate the image by the deltaTranslation touch result
-				CheckBoundsAndSetTranslation((Vector3)panRecognizer.deltaTranslation);
+				CheckBoundsAndSetTranslation(panRecognizer.deltaTranslation);
 			}
 		};
 		panRecognizer.gestureCompleteEvent += delegate(TKPanRecognizer r) {
@@ -775,7 +773,7 @@ public class PicSplitter : MonoBehaviour {
 		}
 		// The aspect ratio drives the image height and every later size. A zero-height texture
 		// would make it infinite.
-		_aspectRatio = (float)srcImgTexture.width*1f / (float)srcImgTexture.height*1f;
+		_aspectRatio = (float)srcImgTexture.width / srcImgTexture.height;
 		int width = srcImgTexture.width;
 		int height = srcImgTexture.height;
 		Debug.Log("**** DEBUG: Image texture width in ImagePicked: "+ width);
@@ -1301,7 +1299,7 @@ public class PicSplitter : MonoBehaviour {
 		int scaledImageWidth = Mathf.FloorToInt(finalImageWidth * relativeScale);
 		int scaledImageHeight = Mathf.FloorToInt(finalImageHeight * relativeScale);
 		//Get a scaling ratio between our preivew and native SKALED images => When saving natively we just get pixels from image file, so we need to get the right factor to do so
-		float previewScale = (float)_originalWidth*1f / (float)srcImgTexture.width*1f;
+		float previewScale = (float)_originalWidth / srcImgTexture.width;
 		Debug.Log ("*** srcImgTexture: "+ srcImgTexture.width +" x "+ srcImgTexture.height);
 		Debug.Log ("*** Apparent texture final size: " + scaledImageWidth + " x " + scaledImageHeight + " @relativeScale: " + relativeScale +" @previewScale: "+ previewScale);
 		// The sign is flipped because an image pushed right or up of the panel means the crop
@@ -1417,7 +1415,7 @@ public class PicSplitter : MonoBehaviour {
 			while(item.MoveNext())
 			{
 				yield return item.Current;
-				UpdateProgress((i+1)*1f/(float)percentLength*1f);
+				UpdateProgress((i+1)/(float)percentLength);
 			}
 		}
 
@@ -1466,7 +1464,7 @@ public class PicSplitter : MonoBehaviour {
 		{
 			Rect bannerDimensions = new Rect();
 			HZBannerAd.GetCurrentBannerDimensions(ref bannerDimensions);
-			GameObject scrollView = (GameObject)GameObject.Find("Main Scroll View");
+			GameObject scrollView = GameObject.Find("Main Scroll View");
 			float bannerHeight;
 			// A banner height under five is taken as not yet measured, and a fixed height of 200
 			// is used instead.

@@ -167,17 +167,17 @@ public class AffineMatrix : MonoBehaviour
         {
 			sinAngle = -1;
 		}
-		float rawAngle = Mathf.Acos (cosAngle);
-		float rawAngle2 = Mathf.Asin (sinAngle);
+		float angleFromCos = Mathf.Acos (cosAngle);
+		float angleFromSin = Mathf.Asin (sinAngle);
 		// Acos alone cannot tell the sign of the angle. A negative sine maps the result into [π,
 		// 2π). For a = 0, b = -1: acos gives π/2, so the rotation is 3π/2.
-		if (rawAngle2 < 0)
+		if (angleFromSin < 0)
         {
-			rotation = 2 * Mathf.PI - rawAngle;
+			rotation = 2 * Mathf.PI - angleFromCos;
 		}
 		else
         {
-			rotation = rawAngle;
+			rotation = angleFromCos;
 		}
 		return rotation;
 	}

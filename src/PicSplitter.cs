@@ -363,7 +363,7 @@ public class PicSplitter : MonoBehaviour {
 		if (effectLayer != null)
 		{
 			_activeEffectLayer = effectLayer;
-			GameObject layerTagetImage = effectLayer.GetTargetImage();
+			GameObject layerTargetImage = effectLayer.GetTargetImage();
 			bool alreadyInitialized = false;
 			switch (effectLayer.GetLayerType())
 			{
@@ -393,7 +393,7 @@ public class PicSplitter : MonoBehaviour {
 			}
 			if (alreadyInitialized)
 			{
-				layerTagetImage.SetActive(true);
+				layerTargetImage.SetActive(true);
 			}
 			else
 			{
@@ -462,10 +462,10 @@ public class PicSplitter : MonoBehaviour {
 	void GetBannerAd()
 	{
 		HZBannerAd.Destroy();
-		if (al == null) {
-			al = new HZBannerAd.AdDisplayListener(OnBannerADResult);
+		if (_bannerAdListener == null) {
+			_bannerAdListener = new HZBannerAd.AdDisplayListener(OnBannerADResult);
 		}
-		HZBannerAd.SetDisplayListener (al);
+		HZBannerAd.SetDisplayListener (_bannerAdListener);
 		HZBannerAd.ShowWithOptions (
 			new HZBannerShowOptions {
 				Position = HZBannerShowOptions.POSITION_BOTTOM
@@ -731,7 +731,7 @@ public class PicSplitter : MonoBehaviour {
 	{
 		//Disable any other buttons so the user won't pick multiple images
 		disableOverlay.SetActive (true);
-		//Hey - it takes a while for the UKIPickerController to load... so make the load more clear to the user...
+		//Hey - it takes a while for the UIImagePickerController to load... so make the load more clear to the user...
 
 		progressBar.GetComponent<RadialProgressBar> ().SetLoadingMode (true);
 		progressBar.gameObject.SetActive (true);
@@ -791,10 +791,10 @@ public class PicSplitter : MonoBehaviour {
 
 		//Resize the image so its width is equal to the width of the screen (keeping aspect ratio)
 		RectTransform imageRect = _srcImg.GetComponent<RectTransform>();
-		// The rect height is set from the current width over the aspect ratio (the name says width
-		// but it holds a height). The scale then makes the width match the panel.
-		int newImageElementWidth = Mathf.FloorToInt(imageRect.rect.size.x / _aspectRatio);
-		imageRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newImageElementWidth);
+		// The rect height is set from the current width over the aspect ratio. The scale then makes
+		// the width match the panel.
+		int newImageElementHeight = Mathf.FloorToInt(imageRect.rect.size.x / _aspectRatio);
+		imageRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newImageElementHeight);
 		//Final scale the image...
 		RectTransform gridPanelRect = _gridPanel.GetComponent<RectTransform>();
 		float scaleToBoundsRatio = gridPanelRect.rect.size.x / imageRect.rect.size.x;
@@ -1457,7 +1457,7 @@ public class PicSplitter : MonoBehaviour {
 		return destTex;
 	}
 
-	private static HZBannerAd.AdDisplayListener al;
+	private static HZBannerAd.AdDisplayListener _bannerAdListener;
 	private static void OnBannerADResult(string adState, string adTag)
 	{
 		if (adState.Equals("loaded"))

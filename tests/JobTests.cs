@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test a job of shared/JOBS.md, driven through the example host as a user drives the app,
+/// One test a job of the app, driven through the example host as a user drives the app,
 /// then the rules that the jobs rest on.
 /// </summary>
 public class JobTests : SceneTest
@@ -28,7 +28,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J1_StartFitsTheSplashAndFillsTheTray ()
+	public void StartFitsTheSplashAndFillsTheTray ()
 	{
 		Start ();
 		Assert.Equal (26, Get ("ColourBalls").GetComponentsInChildren<ColourBall> ().Length);
@@ -50,7 +50,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J2_PickFitsThePictureAndACancelKeepsTheSplash ()
+	public void PickFitsThePictureAndACancelKeepsTheSplash ()
 	{
 		Start ();
 		Run ("click EffectLayerThumbs 3", "pick " + Picture (300, 200, Blocks));
@@ -73,7 +73,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J3_DragMovesThePictureKeepingAMarginAndNotUnderAPanel ()
+	public void DragMovesThePictureKeepingAMarginAndNotUnderAPanel ()
 	{
 		Start ();
 		Run ("pick " + Picture (300, 200, Blocks), "drag 600 1230 30 -20");
@@ -97,7 +97,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J4_PinchZoomsAboutTheCentreBetweenAThirdAndThreeTimes ()
+	public void PinchZoomsAboutTheCentreBetweenAThirdAndThreeTimes ()
 	{
 		Start ();
 		Run ("pick " + Picture (300, 200, Blocks));
@@ -115,7 +115,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J5_KeysZoomMoveAndSave ()
+	public void KeysZoomMoveAndSave ()
 	{
 		Start ();
 		Run ("pick " + Picture (300, 200, Blocks), "key Z");
@@ -137,7 +137,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J6_PatternThumbsSelectTheirTiles ()
+	public void PatternThumbsSelectTheirTiles ()
 	{
 		Start ();
 		Run ("click EffectLayerThumbs 7");
@@ -148,7 +148,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J7_TabsShowTheirThumbsAndControls ()
+	public void TabsShowTheirThumbsAndControls ()
 	{
 		Start ();
 		GameObject thumbs = Get ("EffectLayerThumbs");
@@ -173,7 +173,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J8_EffectThumbsTurnTheirLayerOnAndOff ()
+	public void EffectThumbsTurnTheirLayerOnAndOff ()
 	{
 		Start ();
 		Run ("click MaskTab", "click EffectLayerThumbs 2");
@@ -193,7 +193,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J9_ColourBallsColourTheActiveLayerAndMarkOneBall ()
+	public void ColourBallsColourTheActiveLayerAndMarkOneBall ()
 	{
 		Start ();
 		Run ("click MaskTab", "click EffectLayerThumbs 1", "slider 0.5", "click ColourBalls 18");
@@ -210,7 +210,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J10_SliderSetsTheLayerOpacity ()
+	public void SliderSetsTheLayerOpacity ()
 	{
 		Start ();
 		Run ("click OverlayTab", "click EffectLayerThumbs 3", "slider 0.3");
@@ -219,7 +219,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J11_SettingsAreMarkedKeptAndReadBackAtTheNextStart ()
+	public void SettingsAreMarkedKeptAndReadBackAtTheNextStart ()
 	{
 		Start ();
 		Run ("click SettingsButton", "click TileSizeMax", "click OutputTilesAndImage", "click BackgroundYellow");
@@ -239,7 +239,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J12_HelpThanksTheFullBuildAndTheLiteBuildOpensTheStore ()
+	public void HelpThanksTheFullBuildAndTheLiteBuildOpensTheStore ()
 	{
 		Start ();
 		Run ("click HelpButton");
@@ -251,7 +251,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J13_SaveWritesTheGridAsTheScreenShowsIt ()
+	public void SaveWritesTheGridAsTheScreenShowsIt ()
 	{
 		string art = Path.Combine (Application.streamingAssetsPath, "masks", "frame2.png");
 		byte[] blank = File.ReadAllBytes (art);
@@ -302,7 +302,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J13_SaveRefusesWithoutGalleryOrTilesAndKeepsTheFullSizeImageOnly ()
+	public void SaveRefusesWithoutGalleryOrTilesAndKeepsTheFullSizeImageOnly ()
 	{
 		Start ();
 		NativeToolkit.GalleryPath = Path.Combine (Picture (1, 1, Blocks), "gallery");
@@ -324,7 +324,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J14_TheLiteBuildHoldsBackProFeaturesAndShowsAds ()
+	public void TheLiteBuildHoldsBackProFeaturesAndShowsAds ()
 	{
 		Start ();
 		Run ("click SettingsButton", "click TileSize640", "click OutputImageOnly");
@@ -362,7 +362,7 @@ public class JobTests : SceneTest
 	}
 
 	[Fact]
-	public void J15_AnimatedObjectTurnsTwoDegreesAFrame ()
+	public void AnimatedObjectTurnsTwoDegreesAFrame ()
 	{
 		EngineHost.Reset ();
 		EngineHost.RegisterScene ("Spin", () => new GameObject ("Cube").AddComponent<AnimatedObject> ());
